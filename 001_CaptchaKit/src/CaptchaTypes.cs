@@ -1,10 +1,11 @@
-namespace CaptchaKit;
+namespace CaptchaKit.Core;
 
 public enum CaptchaChallengeType
 {
     TextImage,
     Selection,
-    OneClick
+    OneClick,
+    MathText
 }
 
 public sealed record CaptchaChoice(string Id, string Label);

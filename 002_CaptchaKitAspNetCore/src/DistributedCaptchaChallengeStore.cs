@@ -7,6 +7,8 @@ public sealed class DistributedCaptchaChallengeStore(
     IDistributedCache cache,
     CaptchaKitOptions options) : ICaptchaChallengeStore
 {
+    private readonly SemaphoreSlim _take = new(1, 1);
+
     public Task StoreAsync(
         string id,
         string verificationValue,
@@ -25,11 +27,19 @@ public sealed class DistributedCaptchaChallengeStore(
     public async Task<string?> TakeAsync(string id, CancellationToken cancellationToken = default)
     {
         var key = Key(id);
-        // Read then remove are two calls, not one atomic take, so two concurrent verifies of one
-        // ID can both read the value.
-        var answer = await cache.GetStringAsync(key, cancellationToken);
-        await cache.RemoveAsync(key, cancellationToken);
-        return answer;
+        // Read then remove run under one lock for every take through this store, so two concurrent
+        // verifies of one ID in this process cannot both read the value.
+        await _take.WaitAsync(cancellationToken);
+        try
+        {
+            var answer = await cache.GetStringAsync(key, cancellationToken);
+            await cache.RemoveAsync(key, cancellationToken);
+            return answer;
+        }
+        finally
+        {
+            _take.Release();
+        }
     }
 
     private string Key(string id) => options.CacheKeyPrefix + id;

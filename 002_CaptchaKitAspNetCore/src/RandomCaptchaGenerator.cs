@@ -5,7 +5,7 @@ namespace CaptchaKit.AspNetCore;
 
 public sealed class RandomCaptchaGenerator(CaptchaKitOptions options) : ICaptchaGenerator
 {
-    private const string SelectionAlphabet = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+    internal const string SelectionAlphabet = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
     private readonly SkiaTextCaptchaGenerator _text = new();
 
     public GeneratedCaptcha Generate(CaptchaGenerationRequest request)
@@ -42,7 +42,7 @@ public sealed class RandomCaptchaGenerator(CaptchaKitOptions options) : ICaptcha
                 .ToList();
             // The answer is the choice ID, such as "choice-K", not the character itself.
             var selectedId = choices.Single(x => x.Label == target).Id;
-            var generated = _text.CreateVisualChallenge(request, target, selectedId, CaptchaChallengeType.SelectionText, "请选择与图片中字符相同的一项");
+            var generated = _text.CreateVisualChallenge(request, target, selectedId, CaptchaChallengeType.Selection, "请选择与图片中字符相同的一项");
             return new GeneratedCaptcha(generated.Challenge with { Choices = choices }, generated.Answer);
         }
 
