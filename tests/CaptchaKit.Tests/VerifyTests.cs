@@ -38,7 +38,7 @@ public sealed class VerifyTests
     [Fact]
     public async Task Answer_is_normalised()
     {
-        // Without math every answer holds letters, so lower-casing changes it.
+        // Without math, answers are choice ids or codes, which nearly always hold letters for lower-casing to change.
         var captchas = new CaptchaServices(options => options.EnableMathChallenge = false);
         var challenge = await captchas.Service.CreateAsync();
 
