@@ -22,8 +22,8 @@ public sealed class RandomCaptchaGenerator(CaptchaKitOptions options) : ICaptcha
             // are never negative.
             if (!add && right > left) (left, right) = (right, left);
             var expression = $"{left} {(add ? '+' : '-')} {right} = ?";
-            var displayed = (add ? left + right : left - right).ToString();
-            return _text.CreateVisualChallenge(request, expression, displayed, CaptchaChallengeType.MathText, "请计算图片中的算式");
+            var answer = (add ? left + right : left - right).ToString();
+            return _text.CreateVisualChallenge(request, expression, answer, CaptchaChallengeType.MathText, "请计算图片中的算式");
         }
 
         if (options.EnableSelectionChallenge && kind < 55)
