@@ -18,8 +18,7 @@ public sealed class CaptchaKitService(
 
         var id = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
         var expiresAt = DateTimeOffset.UtcNow.Add(options.Lifetime);
-        var generationRequest = new CaptchaGenerationRequest(id, expiresAt, options.CodeLength);
-        var generated = generator.Generate(generationRequest);
+        var generated = generator.Generate(new CaptchaGenerationRequest(id, expiresAt, options.CodeLength));
 
         // The stored hash is keyed by this ID; a generator returning another ID would make the
         // challenge unverifiable.
